@@ -1,0 +1,48 @@
+using GALREVAN.BaseCategory.Business;
+using GALREVAN.Framework.ApiUtils.Utils;
+using GALREVAN.Platform;
+using GALREVAN.SearchService.Business;
+using GALREVAN.SLibrary.Business;
+using GALREVAN.SLibrary.Entities;
+using Hangfire;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+
+var builder = WebApplication.CreateBuilder(args);
+
+builder.Services.AddControllers();
+builder.Services.AddApiVersioning(options =>
+{
+    options.DefaultApiVersion = new ApiVersion(1, 0);
+    options.AssumeDefaultVersionWhenUnspecified = true;
+});
+builder.Services.AddHangfire(configuration => configuration.UseInMemoryStorage());
+builder.Services.AddHangfireServer();
+
+builder.Services.AddDbContext<SLibraryDbContext>((provider, options) =>
+    options.UseSqlite(provider.GetRequiredService<IConfiguration>().GetConnectionString("SLibrary")));
+builder.Services.AddDbContext<PlatformDbContext>((provider, options) =>
+    options.UseSqlite(provider.GetRequiredService<IConfiguration>().GetConnectionString("Platform")));
+
+// Stand-ins for the maker's framework and platform services.
+builder.Services.AddSingleton<IHttpRequestHelper, HttpRequestHelper>();
+builder.Services.AddScoped<IBaseCategoryService, BaseCategoryService>();
+builder.Services.AddScoped<ISearchDocumentService, SearchDocumentService>();
+
+// The program's own services.
+builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticService>();
+
+var app = builder.Build();
+
+using (var scope = app.Services.CreateScope())
+{
+    scope.ServiceProvider.GetRequiredService<SLibraryDbContext>().Database.EnsureCreated();
+    scope.ServiceProvider.GetRequiredService<PlatformDbContext>().Database.EnsureCreated();
+}
+
+app.MapControllers();
+app.Run();
+
+public partial class Program
+{
+}
