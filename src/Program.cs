@@ -3,6 +3,8 @@ using GALREVAN.Framework.ApiUtils.Utils;
 using GALREVAN.Platform;
 using GALREVAN.SearchService.Business;
 using GALREVAN.SLibrary.Business;
+using GALREVAN.SLibrary.ExcelFlow.Business;
+using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.Entities;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
@@ -31,6 +33,8 @@ builder.Services.AddScoped<ISearchDocumentService, SearchDocumentService>();
 
 // The program's own services.
 builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticService>();
+builder.Services.AddScoped<IExportStockService, ExportStockService>();
+builder.Services.AddScoped<IInventoryExportService, InventoryExportService>();
 
 var app = builder.Build();
 
