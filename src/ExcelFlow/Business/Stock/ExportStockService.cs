@@ -41,7 +41,7 @@ public class ExportStockService : IExportStockService
         return ExcelHelper.WriteExcelTable(title, Headers, await Rows(_db, applicationId, moves));
     }
 
-    /// <summary>The lines of the vouchers (by date, then code) with supplier, warehouse and document names, and a totals row.</summary>
+    /// <summary>The lines of the vouchers (by date and code, then document) with supplier, warehouse and document names, and a totals row.</summary>
     internal static async Task<List<object?[]>> Rows(PlatformDbContext db, Guid applicationId, List<StockMoveEntity> moves)
     {
         var moveIds = moves.Select(m => m.Id).ToList();
@@ -57,7 +57,7 @@ public class ExportStockService : IExportStockService
         var rows = new List<object?[]>();
         foreach (var move in moves.OrderBy(m => m.Date).ThenBy(m => m.Code))
         {
-            foreach (var line in lines.Where(l => l.StockMoveId == move.Id))
+            foreach (var line in lines.Where(l => l.StockMoveId == move.Id).OrderBy(l => documents.GetValueOrDefault(l.NodeId)))
             {
                 rows.Add(new object?[]
                 {
