@@ -6,6 +6,7 @@ using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.ExcelFlow.Business;
 using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.Entities;
+using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Marc;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -35,6 +36,7 @@ builder.Services.AddScoped<ISearchDocumentService, SearchDocumentService>();
 builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticService>();
 builder.Services.AddScoped<IExportStockService, ExportStockService>();
 builder.Services.AddScoped<IInventoryExportService, InventoryExportService>();
+builder.Services.AddScoped<ILibraryMarcFactory, LibraryMarcFactory>();
 
 var app = builder.Build();
 
