@@ -4,6 +4,7 @@ using GALREVAN.Platform;
 using GALREVAN.SearchService.Business;
 using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
+using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -31,6 +32,9 @@ builder.Services.AddScoped<ISearchDocumentService, SearchDocumentService>();
 
 // The program's own services.
 builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticService>();
+builder.Services.AddScoped<IBringExpiredBookService, BringExpiredBookService>();
+builder.Services.AddScoped<IBorrowTicketService, BorrowTicketService>();
+builder.Services.AddScoped<IBorrowExcelService, BorrowExcelService>();
 
 var app = builder.Build();
 
