@@ -51,7 +51,7 @@ public static class CirculateLoans
                 return new CirculateLoan(p.o, p.l, readers.GetValueOrDefault(p.o.PartnerId), copy, document);
             })
             .Where(l => Matches(textSearch, l.Order.Code, l.Reader?.Code, l.Reader?.Name, l.Copy?.Code, l.Document?.Name))
-            .OrderBy(l => l.Line.BorrowDate).ToList();
+            .OrderBy(l => l.Line.BorrowDate).ThenBy(l => l.Copy?.Code).ToList();
     }
 
     public static bool Matches(string? textSearch, params string?[] values) =>
