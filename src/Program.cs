@@ -7,6 +7,7 @@ using GALREVAN.SLibrary.ExcelFlow.Business;
 using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.Entities;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Marc;
+using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -37,6 +38,9 @@ builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticServi
 builder.Services.AddScoped<IExportStockService, ExportStockService>();
 builder.Services.AddScoped<IInventoryExportService, InventoryExportService>();
 builder.Services.AddScoped<ILibraryMarcFactory, LibraryMarcFactory>();
+builder.Services.AddScoped<IBringExpiredBookService, BringExpiredBookService>();
+builder.Services.AddScoped<IBorrowTicketService, BorrowTicketService>();
+builder.Services.AddScoped<IBorrowExcelService, BorrowExcelService>();
 
 var app = builder.Build();
 
