@@ -4,6 +4,7 @@ using GALREVAN.Platform;
 using GALREVAN.SearchService.Business;
 using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
+using GALREVAN.SLibrary.ExcelFlow.Business;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
@@ -33,6 +34,7 @@ builder.Services.AddScoped<ISearchDocumentService, SearchDocumentService>();
 // The program's own services.
 builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticService>();
 builder.Services.AddScoped<IImportFileNetRecordService, ImportFileNetRecordService>();
+builder.Services.AddScoped<IAdditionalManagementService, AdditionalManagementService>();
 
 var app = builder.Build();
 
