@@ -8,6 +8,8 @@ using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.Entities;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Marc;
 using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
+using GALREVAN.SLibrary.ExcelFlow.Business;
+using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -41,6 +43,8 @@ builder.Services.AddScoped<ILibraryMarcFactory, LibraryMarcFactory>();
 builder.Services.AddScoped<IBringExpiredBookService, BringExpiredBookService>();
 builder.Services.AddScoped<IBorrowTicketService, BorrowTicketService>();
 builder.Services.AddScoped<IBorrowExcelService, BorrowExcelService>();
+builder.Services.AddScoped<IImportFileNetRecordService, ImportFileNetRecordService>();
+builder.Services.AddScoped<IAdditionalManagementService, AdditionalManagementService>();
 
 var app = builder.Build();
 
