@@ -1,9 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
-using GALREVAN.SLibrary.Models.ExtendModels;
 using GALREVAN.Framework.ApiUtils.Controllers;
 using GALREVAN.Framework.ApiUtils.Responses;
 using GALREVAN.Framework.ApiUtils.Utils;
-using GALREVAN.Framework.Common;
 using GALREVAN.OrderService.Business;
 using GALREVAN.SLibrary.ExtendBusiness;
 using GALREVAN.SLibrary.ExtendBusiness.Models;
