@@ -10,6 +10,7 @@ using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Marc;
 using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
 using GALREVAN.SLibrary.ExcelFlow.Business;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
+using GALREVAN.SLibrary.ExtendBusiness;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -45,6 +46,7 @@ builder.Services.AddScoped<IBorrowTicketService, BorrowTicketService>();
 builder.Services.AddScoped<IBorrowExcelService, BorrowExcelService>();
 builder.Services.AddScoped<IImportFileNetRecordService, ImportFileNetRecordService>();
 builder.Services.AddScoped<IAdditionalManagementService, AdditionalManagementService>();
+builder.Services.AddScoped<ILibraryStatisticService, LibraryStatisticService>();
 
 var app = builder.Build();
 
