@@ -4,6 +4,7 @@ using GALREVAN.Platform;
 using GALREVAN.SearchService.Business;
 using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
+using GALREVAN.SLibrary.ExcelFlow.Business;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -31,6 +32,7 @@ builder.Services.AddScoped<ISearchDocumentService, SearchDocumentService>();
 
 // The program's own services.
 builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticService>();
+builder.Services.AddScoped<IReaderCardService, ReaderCardService>();
 
 var app = builder.Build();
 
