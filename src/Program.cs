@@ -11,6 +11,7 @@ using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
 using GALREVAN.SLibrary.ExcelFlow.Business;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
 using GALREVAN.SLibrary.ExtendBusiness;
+using GALREVAN.SLibrary.ExcelFlow.Business;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -47,6 +48,7 @@ builder.Services.AddScoped<IBorrowExcelService, BorrowExcelService>();
 builder.Services.AddScoped<IImportFileNetRecordService, ImportFileNetRecordService>();
 builder.Services.AddScoped<IAdditionalManagementService, AdditionalManagementService>();
 builder.Services.AddScoped<ILibraryStatisticService, LibraryStatisticService>();
+builder.Services.AddScoped<IReaderCardService, ReaderCardService>();
 
 var app = builder.Build();
 
