@@ -5,7 +5,9 @@ using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
 using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
 using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
+using GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog;
 using GALREVAN.SLibrary.ExcelFlow.Business;
+using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Marc;
 using GALREVAN.SLibrary.ExtendBusiness;
@@ -47,6 +49,9 @@ builder.Services.AddScoped<IImportFileNetRecordService, ImportFileNetRecordServi
 builder.Services.AddScoped<IAdditionalManagementService, AdditionalManagementService>();
 builder.Services.AddScoped<ILibraryStatisticService, LibraryStatisticService>();
 builder.Services.AddScoped<IReaderCardService, ReaderCardService>();
+builder.Services.AddScoped<ILibraryReportService, LibraryReportService>();
+builder.Services.AddScoped<ILibraryContract, LibraryContract>();
+builder.Services.AddScoped<ITrackingLogService, TrackingLogService>();
 
 var app = builder.Build();
 

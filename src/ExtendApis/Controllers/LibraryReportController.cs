@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.ApiUtils.Utils;
 using GALREVAN.Framework.ApiUtils.Responses;
-using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Business;
 using GALREVAN.SLibrary.ExtendBusiness;
 using GALREVAN.SLibrary.ExtendBusiness.Models;
