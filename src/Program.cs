@@ -4,6 +4,7 @@ using GALREVAN.Platform;
 using GALREVAN.SearchService.Business;
 using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
+using GALREVAN.SLibrary.ExcelFlow.Business.Cataloging;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -31,6 +32,8 @@ builder.Services.AddScoped<ISearchDocumentService, SearchDocumentService>();
 
 // The program's own services.
 builder.Services.AddScoped<IEtlLibraryStatisticService, EtlLibraryStatisticService>();
+builder.Services.AddScoped<ICatalogingReportService, CatalogingReportService>();
+builder.Services.AddScoped<ICatalogingExportService, CatalogingExportService>();
 
 var app = builder.Build();
 

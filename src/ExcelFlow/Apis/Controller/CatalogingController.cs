@@ -1,12 +1,9 @@
-using GALREVAN.Framework.ApiUtils;
+using Responses = GALREVAN.Framework.ApiUtils.Responses;
 using GALREVAN.Framework.ApiUtils.Controllers;
 using Microsoft.AspNetCore.Mvc;
 using GALREVAN.Framework.ApiUtils.Utils;
-using GALREVAN.SLibrary.Models.RespPartner.Respones;
-using GALREVAN.SLibrary.Business.Category.Models;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.Business;
-using GALREVAN.Framework.Common.Botaho;
 using GALREVAN.FileManagementService.Models;
 using GALREVAN.Metadata.Models;
 using System.IO;
@@ -14,7 +11,6 @@ using GALREVAN.SLibrary.ExcelFlow.Business.Constants;
 using GALREVAN.SLibrary.ExcelFlow.Business.Cataloging;
 using GALREVAN.SLibrary.ExcelFlow.Business.Hepler;
 using GALREVAN.SearchService.Business;
-using GALREVAN.Framework.Common;
 using System.Collections.Generic;
 
 namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
