@@ -162,7 +162,7 @@ public class CatalogingExportService : ICatalogingExportService
         var copies = await Search(applicationId, "individual", new FileSearchQueryModel
             { TextSearch = queryModel.TextSearch, ParentId = queryModel.ParentId, DateFrom = queryModel.DateFrom, DateTo = queryModel.DateTo });
         var names = await Names(_db, applicationId);
-        return Page(queryModel, copies.Where(c => c.ParentId != null && documents.ContainsKey(c.ParentId.Value) && keep(c)).ToList())
+        return Page(queryModel, copies.Where(c => c.ParentId != null && documents.ContainsKey(c.ParentId.Value) && keep(c)).OrderBy(c => c.Code).ToList())
             .Select((c, i) => new object?[] { i + 1, c.Code, documents[c.ParentId!.Value].Name, Value(names, c, "WarehouseId"), Value(names, c, "Status") })
             .ToList();
     }
