@@ -3,6 +3,7 @@ using GALREVAN.Framework.ApiUtils.Utils;
 using GALREVAN.Platform;
 using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
+using GALREVAN.SLibrary.ExcelFlow.Business.Cataloging;
 using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
 using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.ExcelFlow.Business;
@@ -47,6 +48,8 @@ builder.Services.AddScoped<IImportFileNetRecordService, ImportFileNetRecordServi
 builder.Services.AddScoped<IAdditionalManagementService, AdditionalManagementService>();
 builder.Services.AddScoped<ILibraryStatisticService, LibraryStatisticService>();
 builder.Services.AddScoped<IReaderCardService, ReaderCardService>();
+builder.Services.AddScoped<ICatalogingReportService, CatalogingReportService>();
+builder.Services.AddScoped<ICatalogingExportService, CatalogingExportService>();
 
 var app = builder.Build();
 
