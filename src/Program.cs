@@ -5,6 +5,7 @@ using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
 using GALREVAN.SLibrary.ExcelFlow.Business.Cataloging;
 using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
+using GALREVAN.SLibrary.ExcelFlow.Business.Report;
 using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.ExcelFlow.Business;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
@@ -51,6 +52,14 @@ builder.Services.AddScoped<ILibraryStatisticService, LibraryStatisticService>();
 builder.Services.AddScoped<IReaderCardService, ReaderCardService>();
 builder.Services.AddScoped<ICatalogingReportService, CatalogingReportService>();
 builder.Services.AddScoped<ICatalogingExportService, CatalogingExportService>();
+builder.Services.AddScoped<IReaderBorrowDocumentService, ReaderBorrowDocumentService>();
+builder.Services.AddScoped<IReaderViolationService, ReaderViolationService>();
+builder.Services.AddScoped<IReaderDepositOrFineService, ReaderDepositOrFineService>();
+builder.Services.AddScoped<IReaderQuantityUserService, ReaderQuantityUserService>();
+builder.Services.AddScoped<IReaderDocumentUsageService, ReaderDocumentUsageService>();
+builder.Services.AddScoped<IReaderInformationServedService, ReaderInformationServedService>();
+builder.Services.AddScoped<IReaderMostBorrowService, ReaderMostBorrowService>();
+builder.Services.AddScoped<IReaderNotCirculateService, ReaderNotCirculateService>();
 
 var app = builder.Build();
 

@@ -5,7 +5,6 @@ using GALREVAN.Framework.ApiUtils.Utils;
 using GALREVAN.OrderService.Business;
 using GALREVAN.SLibrary.ExcelFlow.Business.Hepler;
 using GALREVAN.SLibrary.ExcelFlow.Business.Report;
-using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Report;
 using GALREVAN.SLibrary.ExtendBusiness.Models;
 using System;
 using System.IO;
