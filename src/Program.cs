@@ -5,9 +5,11 @@ using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
 using GALREVAN.SLibrary.ExcelFlow.Business.Cataloging;
 using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
+using GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory;
 using GALREVAN.SLibrary.ExcelFlow.Business.Report;
 using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.ExcelFlow.Business;
+using GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Marc;
 using GALREVAN.SLibrary.ExtendBusiness;
@@ -60,6 +62,15 @@ builder.Services.AddScoped<IReaderDocumentUsageService, ReaderDocumentUsageServi
 builder.Services.AddScoped<IReaderInformationServedService, ReaderInformationServedService>();
 builder.Services.AddScoped<IReaderMostBorrowService, ReaderMostBorrowService>();
 builder.Services.AddScoped<IReaderNotCirculateService, ReaderNotCirculateService>();
+builder.Services.AddScoped<IExportWarehouseService, ExportStockService>();
+builder.Services.AddScoped<IDocumentCategoryService, DocumentCategoryService>();
+builder.Services.AddScoped<IDocumentAuthorService, DocumentAuthorService>();
+builder.Services.AddScoped<IBorrowStatusService, BorrowStatusService>();
+builder.Services.AddScoped<IMostBorrowedService, MostBorrowedService>();
+builder.Services.AddScoped<IDocumentExportService, DocumentExportService>();
+builder.Services.AddScoped<IDocumentQuantityService, DocumentQuantityService>();
+builder.Services.AddScoped<IMostReadBookByArchiveTypeService, MostReadBookByArchiveTypeService>();
+builder.Services.AddScoped<ICategoryManagementService, CategoryManagementService>();
 
 var app = builder.Build();
 

@@ -1,4 +1,5 @@
 using GALREVAN.Platform;
+using GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory;
 using GALREVAN.SLibrary.ExcelFlow.Business.Hepler;
 using GALREVAN.SLibrary.ExcelFlow.Business.Model;
 using GALREVAN.SWarehouse.Entities;
@@ -12,7 +13,7 @@ public interface IExportStockService
 }
 
 /// <summary>The stock vouchers of one type that the query selects, one row per line, with totals.</summary>
-public class ExportStockService : IExportStockService
+public class ExportStockService : IExportStockService, IExportWarehouseService
 {
     internal static readonly string[] Headers =
         { "STT", "Số phiếu", "Ngày", "Nhà cung cấp", "Kho", "Tài liệu", "Số lượng", "Đơn giá", "Thành tiền" };

@@ -1,0 +1,22 @@
+using GALREVAN.SLibrary.ExtendBusiness;
+using GALREVAN.SLibrary.ExtendBusiness.Models;
+
+namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory;
+
+public interface IMostReadBookByArchiveTypeService
+{
+    Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeSachMuonVaDocNhieuNhatQueryModel queryModel);
+}
+
+public class MostReadBookByArchiveTypeService : IMostReadBookByArchiveTypeService
+{
+    private readonly ILibraryStatisticService _statistic;
+
+    public MostReadBookByArchiveTypeService(ILibraryStatisticService statistic)
+    {
+        _statistic = statistic;
+    }
+
+    public async Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeSachMuonVaDocNhieuNhatQueryModel queryModel) =>
+        DocumentExportService.DocumentTable("Sách mượn và đọc nhiều nhất", (await _statistic.GetListThongKeSachMuonVaDocNhieuNhat(applicationId, queryModel)).Data);
+}
