@@ -10,22 +10,13 @@ public interface IDocumentCategoryService
 }
 
 /// <summary>The documents the search finds, counted by archive type (blank: none).</summary>
-public class DocumentCategoryService : IDocumentCategoryService
+public class DocumentCategoryService(PlatformDbContext db, ISearchDocumentService search) : IDocumentCategoryService
 {
-    private readonly PlatformDbContext _db;
-    private readonly ISearchDocumentService _search;
-
-    public DocumentCategoryService(PlatformDbContext db, ISearchDocumentService search)
-    {
-        _db = db;
-        _search = search;
-    }
-
     public async Task<MemoryStream> GetFileExcel(Guid applicationId, SearchDocumentQueryModel queryModel)
     {
-        var types = await _db.BaseCategories.Where(c => c.ApplicationId == applicationId && c.GroupCode == "filenet-archive-type")
+        var types = await db.BaseCategories.Where(c => c.ApplicationId == applicationId && c.GroupCode == "filenet-archive-type")
             .ToDictionaryAsync(c => c.Id.ToString(), StringComparer.OrdinalIgnoreCase);
-        var groups = (await _search.SearchAsync(applicationId, queryModel))
+        var groups = (await search.SearchAsync(applicationId, queryModel))
             .GroupBy(d => types.GetValueOrDefault(d.Metadata.GetValueOrDefault("ArchiveTypeId") ?? "")).OrderBy(g => g.Key == null).ThenBy(g => g.Key?.Name);
         return DocumentExportService.Table("Báo cáo danh mục tài liệu", "Mã loại|Loại tài liệu|Số tài liệu", groups,
             g => new object?[] { g.Key?.Code, g.Key?.Name, g.Count() });

@@ -20,18 +20,9 @@ public interface IDocumentExportService
     Task<MemoryStream> GetFileExcelNotCirculated(Guid applicationId, ThongKeTaiLieuKhongLuuThongQueryModel queryModel);
 }
 
-/// <summary>The documents issued by stock-export vouchers; the other reports write the rows of the library statistics.</summary>
-public class DocumentExportService : IDocumentExportService
+/// <summary>Stock issues; the other reports write the rows of the library statistics.</summary>
+public class DocumentExportService(PlatformDbContext db, ILibraryStatisticService statistic) : IDocumentExportService
 {
-    private readonly PlatformDbContext _db;
-    private readonly ILibraryStatisticService _statistic;
-
-    public DocumentExportService(PlatformDbContext db, ILibraryStatisticService statistic)
-    {
-        _db = db;
-        _statistic = statistic;
-    }
-
     /// <summary>A numbered table: headers separated by '|', "STT" first.</summary>
     internal static MemoryStream Table<T>(string title, string headers, IEnumerable<T> items, Func<T, object?[]> row) =>
         ExcelHelper.WriteExcelTable(title, ("STT|" + headers).Split('|'), items.Select((r, i) => row(r).Prepend(i + 1)));
@@ -40,41 +31,38 @@ public class DocumentExportService : IDocumentExportService
         Table(title, "Mã tài liệu|Tên tài liệu|Tác giả|Nhà xuất bản|Năm xuất bản|Loại tài liệu|Số bản|Số lượt mượn", rows,
             r => new object?[] { r.DocumentCode, r.DocumentName, r.Author, r.Publisher, r.PublishYear, r.ArchiveTypeName, r.CopyCount, r.LoanCount });
 
-    /// <summary>One row per warehouse and document: the quantity the vouchers of the period issued.</summary>
     public async Task<MemoryStream> GetFileExcel(Guid applicationId, StockInventoryLineQueryModel queryModel)
     {
-        var query = _db.StockMoves.Where(m => m.ApplicationId == applicationId && m.VoucherType == "stock-export");
+        var query = db.StockMoves.Where(m => m.ApplicationId == applicationId && m.VoucherType == "stock-export");
         if (queryModel.DateFrom != null) query = query.Where(m => m.Date >= queryModel.DateFrom);
         if (queryModel.DateTo != null) query = query.Where(m => m.Date <= queryModel.DateTo);
         if (queryModel.WarehouseId != null) query = query.Where(m => m.WarehouseId == queryModel.WarehouseId);
-        var lines = await query.Join(_db.StockMoveLines, m => m.Id, l => l.StockMoveId, (m, l) => new { m.WarehouseId, l.NodeId, l.Quantity }).ToListAsync();
-        var names = await _db.Nodes.Where(n => n.ApplicationId == applicationId).Select(n => new { n.Id, n.Name })
-            .Union(_db.BaseCategories.Where(c => c.ApplicationId == applicationId).Select(c => new { c.Id, Name = (string?)c.Name })).ToDictionaryAsync(n => n.Id, n => n.Name);
-        return Table("Báo cáo tài liệu xuất kho", "Kho|Tài liệu|Số lượng xuất",
-            lines.GroupBy(l => (Warehouse: names.GetValueOrDefault(l.WarehouseId ?? Guid.Empty), Document: names.GetValueOrDefault(l.NodeId)))
-                .OrderBy(g => g.Key.Warehouse).ThenBy(g => g.Key.Document), g => new object?[] { g.Key.Warehouse, g.Key.Document, g.Sum(l => l.Quantity) });
+        var lines = await query.Join(db.StockMoveLines, m => m.Id, l => l.StockMoveId, (m, l) => l).ToListAsync();
+        var documents = await db.Nodes.Where(n => n.ApplicationId == applicationId && n.Type == "document").ToDictionaryAsync(n => n.Id);
+        return Table("Báo cáo tài liệu xuất kho", "Mã tài liệu|Tên tài liệu|Số lượng xuất", lines.GroupBy(l => documents.GetValueOrDefault(l.NodeId))
+            .OrderBy(g => g.Key?.Name), g => new object?[] { g.Key?.Code, g.Key?.Name, g.Sum(l => l.Quantity) });
     }
 
     public async Task<MemoryStream> GetFileExcelDeliveredExport(Guid applicationId, ThongKeSoGiaoNhanHoSoTaiLieuQueryModel queryModel) =>
-        Table("Sổ giao nhận hồ sơ, tài liệu", "Ngày|Mã|Tên|Loại|Số lượng", (await _statistic.GetListThongKeSoGiaoNhanHoSoTaiLieu(applicationId, queryModel)).Data,
+        Table("Sổ giao nhận hồ sơ, tài liệu", "Ngày|Mã|Tên|Loại|Số lượng", (await statistic.GetListThongKeSoGiaoNhanHoSoTaiLieu(applicationId, queryModel)).Data,
             r => new object?[] { r.Date, r.Code, r.Name, r.TypeName, r.Quantity });
 
     public async Task<MemoryStream> GetFileExcelReaderBorrow(Guid applicationId, ThongKeTongSoDKCBDangChoMuonQueryModel queryModel) =>
         Table("Thống kê ĐKCB đang cho mượn", "Số ĐKCB|Mã tài liệu|Tên tài liệu|Kho|Mã bạn đọc|Tên bạn đọc|Ngày mượn|Hạn trả",
-            (await _statistic.GetListThongKeTongSoDKCBDangChoMuon(applicationId, queryModel)).Data,
+            (await statistic.GetListThongKeTongSoDKCBDangChoMuon(applicationId, queryModel)).Data,
             r => new object?[] { r.RegistrationNumber, r.DocumentCode, r.DocumentName, r.WarehouseName, r.ReaderCode, r.ReaderName, r.BorrowDate, r.DueDate });
 
     public async Task<MemoryStream> GetFileExcelReaderTypedocs(Guid applicationId, DKCBDanhMucSoQueryModel queryModel) =>
-        Table("Thống kê ĐKCB theo loại tài liệu", "Mã loại|Loại tài liệu|Số ĐKCB", (await _statistic.GetListThongKeDBCKDanhMucSo(applicationId, queryModel)).Data,
+        Table("Thống kê ĐKCB theo loại tài liệu", "Mã loại|Loại tài liệu|Số ĐKCB", (await statistic.GetListThongKeDBCKDanhMucSo(applicationId, queryModel)).Data,
             r => new object?[] { r.Code, r.Name, r.Quantity });
 
     public async Task<MemoryStream> GetFileExcelReaderWarehouse(Guid applicationId, DKCBTheoKhoQueryModel queryModel) =>
-        Table("Thống kê ĐKCB theo kho", "Mã kho|Kho|Số ĐKCB", (await _statistic.GetListThongKeDBCKTheoKho(applicationId, queryModel)).Data,
+        Table("Thống kê ĐKCB theo kho", "Mã kho|Kho|Số ĐKCB", (await statistic.GetListThongKeDBCKTheoKho(applicationId, queryModel)).Data,
             r => new object?[] { r.Code, r.Name, r.Quantity });
 
     public async Task<MemoryStream> GetFileExcelMostCirculated(Guid applicationId) =>
-        DocumentTable("Tài liệu lưu thông nhiều nhất", (await _statistic.GetListBaoCaoDanhSachTaiLieuLuuThongNhieuNhat(applicationId)).Data);
+        DocumentTable("Tài liệu lưu thông nhiều nhất", (await statistic.GetListBaoCaoDanhSachTaiLieuLuuThongNhieuNhat(applicationId)).Data);
 
     public async Task<MemoryStream> GetFileExcelNotCirculated(Guid applicationId, ThongKeTaiLieuKhongLuuThongQueryModel queryModel) =>
-        DocumentTable("Tài liệu không lưu thông", (await _statistic.GetListThongKeTaiLieuKhongLuuThong(applicationId, queryModel)).Data);
+        DocumentTable("Tài liệu không lưu thông", (await statistic.GetListThongKeTaiLieuKhongLuuThong(applicationId, queryModel)).Data);
 }

@@ -8,16 +8,9 @@ public interface IDocumentQuantityService
     Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeTaiLieuQueryModel queryModel);
 }
 
-public class DocumentQuantityService : IDocumentQuantityService
+public class DocumentQuantityService(ILibraryStatisticService statistic) : IDocumentQuantityService
 {
-    private readonly ILibraryStatisticService _statistic;
-
-    public DocumentQuantityService(ILibraryStatisticService statistic)
-    {
-        _statistic = statistic;
-    }
-
     public async Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeTaiLieuQueryModel queryModel) =>
-        DocumentExportService.Table("Thống kê tài liệu", "Mã loại|Loại tài liệu|Số tài liệu|Số bản", (await _statistic.GetListThongKeTaiLieu(applicationId, queryModel)).Data,
+        DocumentExportService.Table("Thống kê tài liệu", "Mã loại|Loại tài liệu|Số tài liệu|Số bản", (await statistic.GetListThongKeTaiLieu(applicationId, queryModel)).Data,
             r => new object?[] { r.Code, r.Name, r.DocumentCount, r.CopyCount });
 }

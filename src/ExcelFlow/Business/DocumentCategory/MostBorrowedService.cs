@@ -8,16 +8,8 @@ public interface IMostBorrowedService
     Task<MemoryStream> GetFileExcel(Guid applicationId, OrderLineItemQueryModel queryModel);
 }
 
-/// <summary>The documents lent in the period, most lent first: the rows of the loan-count statistic.</summary>
-public class MostBorrowedService : IMostBorrowedService
+public class MostBorrowedService(ILibraryStatisticService statistic) : IMostBorrowedService
 {
-    private readonly ILibraryStatisticService _statistic;
-
-    public MostBorrowedService(ILibraryStatisticService statistic)
-    {
-        _statistic = statistic;
-    }
-
     public async Task<MemoryStream> GetFileExcel(Guid applicationId, OrderLineItemQueryModel queryModel) =>
-        DocumentExportService.DocumentTable("Báo cáo sách mượn nhiều nhất", (await _statistic.GetListThongKeLuotMuonTaiLieu(applicationId, queryModel)).Data);
+        DocumentExportService.DocumentTable("Báo cáo sách mượn nhiều nhất", (await statistic.GetListThongKeLuotMuonTaiLieu(applicationId, queryModel)).Data);
 }

@@ -8,15 +8,8 @@ public interface IMostReadBookByArchiveTypeService
     Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeSachMuonVaDocNhieuNhatQueryModel queryModel);
 }
 
-public class MostReadBookByArchiveTypeService : IMostReadBookByArchiveTypeService
+public class MostReadBookByArchiveTypeService(ILibraryStatisticService statistic) : IMostReadBookByArchiveTypeService
 {
-    private readonly ILibraryStatisticService _statistic;
-
-    public MostReadBookByArchiveTypeService(ILibraryStatisticService statistic)
-    {
-        _statistic = statistic;
-    }
-
     public async Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeSachMuonVaDocNhieuNhatQueryModel queryModel) =>
-        DocumentExportService.DocumentTable("Sách mượn và đọc nhiều nhất", (await _statistic.GetListThongKeSachMuonVaDocNhieuNhat(applicationId, queryModel)).Data);
+        DocumentExportService.DocumentTable("Sách mượn và đọc nhiều nhất", (await statistic.GetListThongKeSachMuonVaDocNhieuNhat(applicationId, queryModel)).Data);
 }

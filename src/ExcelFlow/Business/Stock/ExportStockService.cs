@@ -1,5 +1,4 @@
 using GALREVAN.Platform;
-using GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory;
 using GALREVAN.SLibrary.ExcelFlow.Business.Hepler;
 using GALREVAN.SLibrary.ExcelFlow.Business.Model;
 using GALREVAN.SWarehouse.Entities;
@@ -13,7 +12,7 @@ public interface IExportStockService
 }
 
 /// <summary>The stock vouchers of one type that the query selects, one row per line, with totals.</summary>
-public class ExportStockService : IExportStockService, IExportWarehouseService
+public class ExportStockService : IExportStockService, DocumentCategory.IExportWarehouseService
 {
     internal static readonly string[] Headers =
         { "STT", "Số phiếu", "Ngày", "Nhà cung cấp", "Kho", "Tài liệu", "Số lượng", "Đơn giá", "Thành tiền" };

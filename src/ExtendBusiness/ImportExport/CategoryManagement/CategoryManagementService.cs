@@ -24,25 +24,15 @@ public class CategoryImportResultModel
     public List<FileNetRecordSkippedRowModel> SkippedRows { get; set; } = new();
 }
 
-/// <summary>The categories of one group (the type): export, import template (code, name, order) and import.</summary>
-public class CategoryManagementService : ICategoryManagementService
+/// <summary>The categories of the group named by type.</summary>
+public class CategoryManagementService(PlatformDbContext db, IBaseCategoryService baseCategoryService) : ICategoryManagementService
 {
-    private readonly PlatformDbContext _db;
-    private readonly IBaseCategoryService _baseCategoryService;
-
-    public CategoryManagementService(PlatformDbContext db, IBaseCategoryService baseCategoryService)
-    {
-        _db = db;
-        _baseCategoryService = baseCategoryService;
-    }
-
     private static string Group(string? type) =>
         string.IsNullOrWhiteSpace(type) ? throw new ArgumentException("Chưa chọn loại danh mục.") : type;
 
-    /// <summary>Every category of the group that the text search matches, not only one page.</summary>
     public async Task<MemoryStream> GetFile(Guid applicationId, string type, BaseCategoryQueryModel queryModel)
     {
-        var categories = await _baseCategoryService.GetAllAsync(applicationId, Group(type),
+        var categories = await baseCategoryService.GetAllAsync(applicationId, Group(type),
             new BaseCategoryQueryModel { TextSearch = queryModel.TextSearch, PageSize = int.MaxValue });
         return ExcelHelper.WriteExcelTable("Danh mục " + type, new[] { "Mã danh mục", "Tên danh mục", "Thứ tự" },
             categories.Data.Select(c => new object?[] { c.Code, c.Name, c.Order }));
@@ -50,7 +40,6 @@ public class CategoryManagementService : ICategoryManagementService
 
     public Task<MemoryStream> GetTemplateFile() => ExcelHelper.GetFileTemplate(ExcelFlowConstants.FolderPath, "TemplateCategoryImport.xlsx");
 
-    /// <summary>Rows without a code or with a code the group already has are skipped; the others are saved.</summary>
     public async Task<CategoryImportResultModel> ImportByFileExcel(Guid applicationId, IFormFile? file, RequestUser actor, string type)
     {
         var group = Group(type);
@@ -58,14 +47,14 @@ public class CategoryManagementService : ICategoryManagementService
         {
             throw new ArgumentException("Chưa chọn tệp danh mục.");
         }
-        var codes = (await _db.BaseCategories.Where(c => c.ApplicationId == applicationId && c.GroupCode == group).Select(c => c.Code).ToListAsync())
+        var codes = (await db.BaseCategories.Where(c => c.ApplicationId == applicationId && c.GroupCode == group).Select(c => c.Code).ToListAsync())
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
         await using var stream = file.OpenReadStream();
         var rows = ExcelHelper.ReadRows(stream);
         var result = new CategoryImportResultModel();
         for (var i = 0; i < rows.Count; i++)
         {
-            string Cell(int c) => c < rows[i].Length ? rows[i][c].Trim() : "";
+            string Cell(int c) => rows[i].ElementAtOrDefault(c) ?? "";
             var code = Cell(0);
             var error = code == "" ? "Thiếu mã danh mục" : !codes.Add(code) ? "Mã danh mục đã có" : null;
             if (error != null)
@@ -73,11 +62,11 @@ public class CategoryManagementService : ICategoryManagementService
                 result.SkippedRows.Add(new FileNetRecordSkippedRowModel { Row = i + 2, Code = code, Error = error });
                 continue;
             }
-            _db.BaseCategories.Add(new BaseCategoryEntity
+            db.BaseCategories.Add(new BaseCategoryEntity
                 { ApplicationId = applicationId, GroupCode = group, Code = code, Name = Cell(1), Order = int.TryParse(Cell(2), out var order) ? order : 0 });
             result.SavedCount++;
         }
-        await _db.SaveChangesAsync();
+        await db.SaveChangesAsync();
         return result;
     }
 }
