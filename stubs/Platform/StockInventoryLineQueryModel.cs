@@ -3,7 +3,6 @@ namespace GALREVAN.SWarehouse.Business.Models.StockInventoryLine;
 
 public class StockInventoryLineQueryModel
 {
-    public string? TextSearch { get; set; }
     public DateTime? DateFrom { get; set; }
     public DateTime? DateTo { get; set; }
     public Guid? WarehouseId { get; set; }
