@@ -3,10 +3,14 @@ using GALREVAN.Framework.ApiUtils.Utils;
 using GALREVAN.Platform;
 using GALREVAN.SLibrary.Business;
 using GALREVAN.SLibrary.Entities;
+using GALREVAN.SLibrary.ExcelFlow.Business.Cataloging;
 using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
+using GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory;
+using GALREVAN.SLibrary.ExcelFlow.Business.Report;
 using GALREVAN.SLibrary.ExcelFlow.Business.Stock;
 using GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog;
 using GALREVAN.SLibrary.ExcelFlow.Business;
+using GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord;
 using GALREVAN.SLibrary.ExtendBusiness.ImportExport.Marc;
@@ -18,7 +22,8 @@ using Microsoft.EntityFrameworkCore;
 
 var builder = WebApplication.CreateBuilder(args);
 
-builder.Services.AddControllers();
+// A missing string parameter binds as null, as the controllers expect, rather than being required.
+builder.Services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 builder.Services.AddApiVersioning(options =>
 {
     options.DefaultApiVersion = new ApiVersion(1, 0);
@@ -49,6 +54,25 @@ builder.Services.AddScoped<IImportFileNetRecordService, ImportFileNetRecordServi
 builder.Services.AddScoped<IAdditionalManagementService, AdditionalManagementService>();
 builder.Services.AddScoped<ILibraryStatisticService, LibraryStatisticService>();
 builder.Services.AddScoped<IReaderCardService, ReaderCardService>();
+builder.Services.AddScoped<ICatalogingReportService, CatalogingReportService>();
+builder.Services.AddScoped<ICatalogingExportService, CatalogingExportService>();
+builder.Services.AddScoped<IReaderBorrowDocumentService, ReaderBorrowDocumentService>();
+builder.Services.AddScoped<IReaderViolationService, ReaderViolationService>();
+builder.Services.AddScoped<IReaderDepositOrFineService, ReaderDepositOrFineService>();
+builder.Services.AddScoped<IReaderQuantityUserService, ReaderQuantityUserService>();
+builder.Services.AddScoped<IReaderDocumentUsageService, ReaderDocumentUsageService>();
+builder.Services.AddScoped<IReaderInformationServedService, ReaderInformationServedService>();
+builder.Services.AddScoped<IReaderMostBorrowService, ReaderMostBorrowService>();
+builder.Services.AddScoped<IReaderNotCirculateService, ReaderNotCirculateService>();
+builder.Services.AddScoped<IExportWarehouseService, ExportStockService>();
+builder.Services.AddScoped<IDocumentCategoryService, DocumentCategoryService>();
+builder.Services.AddScoped<IDocumentAuthorService, DocumentAuthorService>();
+builder.Services.AddScoped<IBorrowStatusService, BorrowStatusService>();
+builder.Services.AddScoped<IMostBorrowedService, MostBorrowedService>();
+builder.Services.AddScoped<IDocumentExportService, DocumentExportService>();
+builder.Services.AddScoped<IDocumentQuantityService, DocumentQuantityService>();
+builder.Services.AddScoped<IMostReadBookByArchiveTypeService, MostReadBookByArchiveTypeService>();
+builder.Services.AddScoped<ICategoryManagementService, CategoryManagementService>();
 builder.Services.AddScoped<ILibraryReportService, LibraryReportService>();
 builder.Services.AddScoped<ILibraryContract, LibraryContract>();
 builder.Services.AddScoped<ITrackingLogService, TrackingLogService>();

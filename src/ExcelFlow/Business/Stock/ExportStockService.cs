@@ -12,7 +12,7 @@ public interface IExportStockService
 }
 
 /// <summary>The stock vouchers of one type that the query selects, one row per line, with totals.</summary>
-public class ExportStockService : IExportStockService
+public class ExportStockService : IExportStockService, DocumentCategory.IExportWarehouseService
 {
     internal static readonly string[] Headers =
         { "STT", "Số phiếu", "Ngày", "Nhà cung cấp", "Kho", "Tài liệu", "Số lượng", "Đơn giá", "Thành tiền" };
