@@ -74,7 +74,7 @@ builder.Services.AddScoped<IDocumentQuantityService, DocumentQuantityService>();
 builder.Services.AddScoped<IMostReadBookByArchiveTypeService, MostReadBookByArchiveTypeService>();
 builder.Services.AddScoped<ICategoryManagementService, CategoryManagementService>();
 builder.Services.AddScoped<ILibraryReportService, LibraryReportService>();
-builder.Services.AddScoped<ILibraryContract, LibraryContract>();
+builder.Services.AddScoped<ILibraryContract, LibraryReportService>();
 builder.Services.AddScoped<ITrackingLogService, TrackingLogService>();
 
 var app = builder.Build();

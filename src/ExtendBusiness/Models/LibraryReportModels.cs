@@ -1,7 +1,7 @@
 namespace GALREVAN.SLibrary.ExtendBusiness.Models;
 
-/// <summary>A page of a register; the tracking-log files ask for all rows.</summary>
-public class RegisterPageQueryModel
+/// <summary>Page and period of a register; the tracking-log files ask for all rows.</summary>
+public class RegisterPageQueryModel : StatisticPeriodQueryModel
 {
     public int PageNumber { get; set; } = 1;
     public int PageSize { get; set; } = 20;
@@ -10,8 +10,6 @@ public class RegisterPageQueryModel
 public class BaoCaoSoMuonTheoKieuBanDocQueryModel : RegisterPageQueryModel
 {
     public Guid? ReaderTypeId { get; set; }
-    public DateTime? DateFrom { get; set; }
-    public DateTime? DateTo { get; set; }
 }
 
 public record BaoCaoSoMuonTheoKieuBanDocResponseModel(string? ReaderTypeName, string? ReaderCode, string? ReaderName, string? DocumentName,

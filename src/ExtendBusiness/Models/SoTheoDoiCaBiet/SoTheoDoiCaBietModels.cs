@@ -3,8 +3,6 @@ namespace GALREVAN.SLibrary.ExtendBusiness.Models.SoTheoDoiCaBiet;
 public class ThongKeSoTheoDoiCaBietQueryModel : RegisterPageQueryModel
 {
     public Guid? WarehouseId { get; set; }
-    public DateTime? DateFrom { get; set; }
-    public DateTime? DateTo { get; set; }
 }
 
 public record SoTheoDoiCaBietETL(string? RegistrationNumber, string? DocumentName, string? Author, string? Publisher, string? PublishYear,
