@@ -79,7 +79,7 @@ public class LibraryReportService(PlatformDbContext db, ILibraryStatisticService
     private async Task<MemoryStream> Children(Guid applicationId, NodeQueryModel queryModel, string parentType, string? childType, string title, bool word)
     {
         var parent = await db.Nodes.FirstOrDefaultAsync(n => n.ApplicationId == applicationId && n.Type == parentType && n.Id == queryModel.ParentId)
-            ?? throw new ArgumentException("Không tìm thấy " + parentType);
+            ?? throw new ArgumentException("Không tìm thấy nút " + parentType);
         var rows = (await db.Nodes.Where(n => n.ApplicationId == applicationId && n.ParentId == parent.Id && (childType == null || n.Type == childType))
             .OrderBy(n => n.Code).ToListAsync()).Select((n, i) => new object?[] { i + 1, n.Code, n.Name, n.CreatedOnDate });
         (string heading, string[] headers) = ($"{title} {parent.Name}", ["STT", "Mã", "Tên", "Ngày tạo"]);
