@@ -35,7 +35,6 @@ public class EtlLibraryStatisticService : IEtlLibraryStatisticService
         row.NewDocuments = model.NewDocuments;
         row.TotalLoans = model.TotalLoans;
         row.TotalReturns = model.TotalReturns;
-        row.LastModifiedOnDate = DateTime.Now;
         await _db.SaveChangesAsync();
         return row;
     }

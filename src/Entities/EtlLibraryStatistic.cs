@@ -13,5 +13,4 @@ public class EtlLibraryStatistic
     public int NewDocuments { get; set; }
     public int TotalLoans { get; set; }
     public int TotalReturns { get; set; }
-    public DateTime LastModifiedOnDate { get; set; }
 }

@@ -7,8 +7,6 @@ public class OrderLineItemQueryModel
     public DateTime? DateFrom { get; set; }
     public DateTime? DateTo { get; set; }
     public Guid? PartnerId { get; set; }
-    public int PageNumber { get; set; } = 1;
-    public int PageSize { get; set; } = 20;
 }
 
 public class BaseOrderQueryModel
@@ -18,8 +16,6 @@ public class BaseOrderQueryModel
     public DateTime? DateFrom { get; set; }
     public DateTime? DateTo { get; set; }
     public Guid? PartnerId { get; set; }
-    public int PageNumber { get; set; } = 1;
-    public int PageSize { get; set; } = 20;
 }
 
 public class OrderPaymentQueryModel
@@ -29,6 +25,4 @@ public class OrderPaymentQueryModel
     public DateTime? DateFrom { get; set; }
     public DateTime? DateTo { get; set; }
     public Guid? PartnerId { get; set; }
-    public int PageNumber { get; set; } = 1;
-    public int PageSize { get; set; } = 20;
 }
