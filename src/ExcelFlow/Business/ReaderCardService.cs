@@ -294,8 +294,10 @@ public class ReaderCardService : IReaderCardService
     private static XFont Font(double size, bool bold = false) =>
         new("DejaVu Sans", size, bold ? XFontStyle.Bold : XFontStyle.Regular, new XPdfFontOptions(PdfFontEncoding.Unicode));
 
+    // Decomposed, as PdfSharpCore's font subset drops the marks of letters such as "ễ" built from nested glyphs.
     private static string Fit(XGraphics g, string text, XFont font, double width)
     {
+        text = text.Normalize(System.Text.NormalizationForm.FormD);
         while (text.Length > 0 && g.MeasureString(text, font).Width > width) text = text[..^1];
         return text;
     }
