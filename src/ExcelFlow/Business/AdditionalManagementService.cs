@@ -27,12 +27,7 @@ public class AdditionalManagementService : IAdditionalManagementService
     /// <summary>Reads TemplateDocumentImport.xlsx rows: title, author, publisher, year, ISBN, quantity, unit price. Nothing is saved.</summary>
     public async Task<ResponseList<DocumentDataReadFromExcelResponseModel>> ReadDocumentDataFromExcel(Guid applicationId, IFormFile? file, Guid userId)
     {
-        if (file == null || file.Length == 0)
-        {
-            throw new ArgumentException("Chưa chọn tệp danh mục tài liệu.");
-        }
-        await using var stream = file.OpenReadStream();
-        var rows = ExcelHelper.ReadRows(stream).Select((cells, i) =>
+        var rows = ExcelHelper.ReadRows(new MemoryStream(await ExcelHelper.ReadUpload(file))).Select((cells, i) =>
         {
             string Cell(int c) => c < cells.Length ? cells[c].Trim() : "";
             var errors = new List<string>();

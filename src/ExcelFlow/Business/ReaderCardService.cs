@@ -85,7 +85,7 @@ public class ReaderCardService : IReaderCardService
 
     public async Task<ResponseObject<ReaderImportResult>> ImportRespartnerFromExcelAsync(Guid applicationId, IFormFile? file, RequestUser actor)
     {
-        var checks = await CheckReaderRowsAsync(applicationId, await ReadUploadAsync(file));
+        var checks = await CheckReaderRowsAsync(applicationId, await ExcelHelper.ReadUpload(file));
         _db.ResPartners.AddRange(checks.Where(c => c.Fault == "").Select(c => c.Reader!));
         return await SaveAsync(checks);
     }
@@ -95,7 +95,7 @@ public class ReaderCardService : IReaderCardService
 
     public async Task<MemoryStream> GetValidatedFile(Guid applicationId, IFormFile? file)
     {
-        var bytes = await ReadUploadAsync(file);
+        var bytes = await ExcelHelper.ReadUpload(file);
         var checks = await CheckReaderRowsAsync(applicationId, bytes);
         return ExcelHelper.WriteResultColumn(new MemoryStream(bytes), checks.Select(c => c.Fault == "" ? "OK" : c.Fault).ToList());
     }
@@ -146,7 +146,7 @@ public class ReaderCardService : IReaderCardService
 
     public async Task<ResponseObject<ReaderImportResult>> ImportReaderCardFromExcelAsync(Guid applicationId, ReaderCardFileRequestModel model, RequestUser actor)
     {
-        var rows = ExcelHelper.ReadRows(new MemoryStream(await ReadUploadAsync(model.File)));
+        var rows = ExcelHelper.ReadRows(new MemoryStream(await ExcelHelper.ReadUpload(model.File)));
         var readers = (await _db.ResPartners.Where(p => p.ApplicationId == applicationId && p.Type == Reader).ToListAsync())
             .ToLookup(p => p.Code, StringComparer.OrdinalIgnoreCase);
         var categories = await _db.BaseCategories.Where(c => c.ApplicationId == applicationId && c.GroupCode == CardTypeGroup).ToListAsync();
@@ -231,14 +231,6 @@ public class ReaderCardService : IReaderCardService
 
     private static string RenewalTitle(ResPartnerQueryModel q) => "DANH SÁCH BẠN ĐỌC CẦN GIA HẠN THẺ" +
         (q.DateFrom == null && q.DateTo == null ? "" : $" ({ExcelHelper.FormatValue(q.DateFrom)} - {ExcelHelper.FormatValue(q.DateTo)})");
-
-    private static async Task<byte[]> ReadUploadAsync(IFormFile? file)
-    {
-        if (file == null || file.Length == 0) throw new ArgumentException("Chưa có tệp tải lên.");
-        using var stream = new MemoryStream();
-        await file.CopyToAsync(stream);
-        return stream.ToArray();
-    }
 
     /// <summary>Each row of the reader import as a new reader, or the row's faults (no code or name, a code already there, a bad date or category).</summary>
     private async Task<List<(ResPartnerEntity? Reader, string Fault)>> CheckReaderRowsAsync(Guid applicationId, byte[] upload)

@@ -42,7 +42,7 @@ public class CatalogingExportService : ICatalogingExportService
 
     public async Task<int> ImportByFileExcel(Guid applicationId, IFormFile? file, RequestUser actor)
     {
-        var rows = await CheckRows(applicationId, new MemoryStream(await ReadUpload(file)), actor.UserId);
+        var rows = await CheckRows(applicationId, new MemoryStream(await ExcelHelper.ReadUpload(file)), actor.UserId);
         var saved = rows.Where(r => r.Fault == null).ToList();
         foreach (var row in saved)
         {
@@ -55,7 +55,7 @@ public class CatalogingExportService : ICatalogingExportService
 
     public async Task<MemoryStream> ValidateFileExcel(Guid applicationId, IFormFile? file, RequestUser actor)
     {
-        var bytes = await ReadUpload(file);
+        var bytes = await ExcelHelper.ReadUpload(file);
         var rows = await CheckRows(applicationId, new MemoryStream(bytes), actor.UserId);
         return ExcelHelper.WriteResultColumn(new MemoryStream(bytes), rows.Select(r => r.Fault ?? "OK").ToList());
     }
@@ -167,13 +167,6 @@ public class CatalogingExportService : ICatalogingExportService
             .ToList();
     }
 
-    private static async Task<byte[]> ReadUpload(IFormFile? file)
-    {
-        if (file == null || file.Length == 0) throw new ArgumentException("No file was uploaded.");
-        using var stream = new MemoryStream();
-        await file.CopyToAsync(stream);
-        return stream.ToArray();
-    }
 
     /// <summary>Each sheet row as a document with its copies, and its fault (null when the row is valid).</summary>
     private async Task<List<(string? Fault, NodeEntity Document, List<NodeEntity> Copies)>> CheckRows(Guid applicationId, Stream stream, Guid userId)

@@ -21,16 +21,21 @@ public static class ExcelHelper
     /// <summary>Saves an uploaded file where a background job can read it later, and returns its path.</summary>
     public static async Task<string> CreateFileZip(IFormFile? file)
     {
-        if (file == null || file.Length == 0)
-        {
-            throw new ArgumentException("No file was uploaded.");
-        }
+        var bytes = await ReadUpload(file);
         var folder = Path.Combine(Path.GetTempPath(), "slibrary-uploads");
         Directory.CreateDirectory(folder);
-        var path = Path.Combine(folder, Guid.NewGuid().ToString("N") + Path.GetExtension(file.FileName));
-        await using var target = File.Create(path);
-        await file.CopyToAsync(target);
+        var path = Path.Combine(folder, Guid.NewGuid().ToString("N") + Path.GetExtension(file!.FileName));
+        await File.WriteAllBytesAsync(path, bytes);
         return path;
+    }
+
+    /// <summary>The bytes of an upload; a missing or empty one is the caller's fault.</summary>
+    public static async Task<byte[]> ReadUpload(IFormFile? file)
+    {
+        if (file == null || file.Length == 0) throw new ArgumentException("Chưa có tệp tải lên.");
+        using var stream = new MemoryStream();
+        await file.CopyToAsync(stream);
+        return stream.ToArray();
     }
 
     /// <summary>A sheet with the title in its first row, the headers in the second and the rows below.</summary>

@@ -43,14 +43,10 @@ public class CategoryManagementService(PlatformDbContext db, IBaseCategoryServic
     public async Task<CategoryImportResultModel> ImportByFileExcel(Guid applicationId, IFormFile? file, RequestUser actor, string type)
     {
         var group = Group(type);
-        if (file == null || file.Length == 0)
-        {
-            throw new ArgumentException("Chưa chọn tệp danh mục.");
-        }
+        var upload = await ExcelHelper.ReadUpload(file);
         var codes = (await db.BaseCategories.Where(c => c.ApplicationId == applicationId && c.GroupCode == group).Select(c => c.Code).ToListAsync())
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
-        await using var stream = file.OpenReadStream();
-        var rows = ExcelHelper.ReadRows(stream);
+        var rows = ExcelHelper.ReadRows(new MemoryStream(upload));
         var result = new CategoryImportResultModel();
         for (var i = 0; i < rows.Count; i++)
         {

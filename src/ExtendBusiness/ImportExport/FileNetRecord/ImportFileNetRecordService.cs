@@ -28,10 +28,7 @@ public class ImportFileNetRecordService : IImportFileNetRecordService
     /// <summary>Sheet columns: code, title, archive type code, start date, end date, number of pages, notes.</summary>
     public async Task<FileNetRecordImportResultModel> ImportFileNetRecordFile(Guid applicationId, FileNetRecordRequestModel model, RequestUser actor)
     {
-        if (model.File == null || model.File.Length == 0)
-        {
-            throw new ArgumentException("Chưa chọn tệp hồ sơ.");
-        }
+        var upload = await ExcelHelper.ReadUpload(model.File);
         var collection = await _db.Nodes.FirstOrDefaultAsync(n => n.ApplicationId == applicationId &&
             n.Type == "record-collection" && n.Id == model.RecordCollectionId)
             ?? throw new ArgumentException("Không tìm thấy bộ sưu tập hồ sơ.");
@@ -40,8 +37,7 @@ public class ImportFileNetRecordService : IImportFileNetRecordService
         var codes = (await _db.Nodes.Where(n => n.ApplicationId == applicationId && n.Type == RecordType && n.ParentId == collection.Id)
             .Select(n => n.Code).ToListAsync()).Where(c => c != null).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
-        await using var stream = model.File.OpenReadStream();
-        var rows = ExcelHelper.ReadRows(stream);
+        var rows = ExcelHelper.ReadRows(new MemoryStream(upload));
         var result = new FileNetRecordImportResultModel();
         var nodes = new List<NodeEntity>();
         for (var i = 0; i < rows.Count; i++)
