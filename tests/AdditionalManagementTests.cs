@@ -57,7 +57,7 @@ public class AdditionalManagementTests : IClassFixture<TestApp>
         Order("borrow", new DateTime(2026, 3, 2), copy1, copy2);
         Order("borrow", new DateTime(2026, 3, 9), copy1);
         Order("borrow", new DateTime(2026, 3, 10), copy2);
-        Order("reservation", new DateTime(2026, 3, 5), copy1);
+        Order("reservation", new DateTime(2026, 3, 31, 15, 0, 0), copy1);
         Order("reservation", new DateTime(2026, 4, 5), copy2);
 
         var data = (await TestApp.Json(await TestApp.Post(_app.Actor(), "v1.0/statistic/thong-ke-ti-le-dat-muon",

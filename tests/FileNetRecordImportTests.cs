@@ -20,14 +20,14 @@ public class FileNetRecordImportTests : IClassFixture<TestApp>
         var (collection, type) = SeedCollection();
         var result = (await TestApp.Json(await Import(collection.Id,
             new[] { "HS01", "Hồ sơ nhân sự", type.Code, "2020-01-01", "2020-12-31", "45", "Bản gốc" },
-            new[] { "HS02", "", type.Code }))).GetProperty("data");
+            new[] { "" }, new[] { "HS02", "", type.Code }))).GetProperty("data");
 
         var saved = Assert.Single(result.GetProperty("records").EnumerateArray());
         Assert.Equal("HS01", saved.GetProperty("code").GetString());
         Assert.Equal(collection.Id, saved.GetProperty("parentId").GetGuid());
         Assert.Equal(type.Id, saved.GetProperty("archiveTypeId").GetGuid());
         Assert.Equal("45", saved.GetProperty("metadata").GetProperty("PageCount").GetString());
-        Assert.Equal(3, Assert.Single(result.GetProperty("skippedRows").EnumerateArray()).GetProperty("row").GetInt32());
+        Assert.Equal(4, Assert.Single(result.GetProperty("skippedRows").EnumerateArray()).GetProperty("row").GetInt32());
     }
 
     [Fact]

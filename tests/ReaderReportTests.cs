@@ -26,7 +26,7 @@ public class ReaderReportTests : IClassFixture<TestApp>
             rows.AddRange(order, copy, new OrderLineItemEntity { OrderId = order.Id, NodeId = copy.Id, BorrowDate = new(2026, month, 1), ReturnDate = back });
         }
         void Pay(ResPartnerEntity r, string kind, int amount, int month, string? why = null) => rows.Add(new OrderPaymentEntity
-            { ApplicationId = a, PartnerId = r.Id, Type = kind, Amount = amount, Reason = why, CreatedOnDate = new(2026, month, 6) });
+            { ApplicationId = a, PartnerId = r.Id, Type = kind, Amount = amount, Reason = why, CreatedOnDate = new(2026, month, 6, 16, 0, 0) });
         Loan(r1, "DK1", 2); Loan(r1, "DK2", 2, new(2026, 2, 5)); Loan(r2, "DK3", 3);
         Pay(r1, "fine", 5000, 2, "Trễ"); Pay(r2, "fine", 3000, 3, "Mất"); Pay(r1, "deposit", 100000, 2);
         app.Seed(rows.ToArray());
@@ -49,7 +49,7 @@ public class ReaderReportTests : IClassFixture<TestApp>
     public async Task OwnReportsFilterPeriodAndNotReturned()
     {
         Assert.Equal(["BD001|DK1"], await Rows("reader-borrow", new { dateTo = "2026-02-28" }, 1, 4));
-        Assert.Equal(["BD002|3000", "Tổng cộng|3000"], await Rows("reader-violation", new { dateFrom = "2026-03-01" }, 1, 5));
+        Assert.Equal(["BD002|3000", "Tổng cộng|3000"], await Rows("reader-violation", new { dateFrom = "2026-03-01", dateTo = "2026-03-06" }, 1, 5));
     }
 
     private async Task<List<string>> Rows(string report, object? body, params int[] columns)

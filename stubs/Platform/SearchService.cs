@@ -41,7 +41,7 @@ public class SearchDocumentService : ISearchDocumentService
         var type = string.IsNullOrEmpty(queryModel.ObjectType) ? "document" : queryModel.ObjectType;
         var query = _db.Nodes.Where(n => n.ApplicationId == applicationId && n.Type == type);
         if (queryModel.DateFrom != null) query = query.Where(n => n.CreatedOnDate >= queryModel.DateFrom);
-        if (queryModel.DateTo != null) query = query.Where(n => n.CreatedOnDate <= queryModel.DateTo);
+        if (queryModel.DateTo != null) query = query.Where(n => n.CreatedOnDate.Date <= queryModel.DateTo);
         var nodes = await query.OrderBy(n => n.CreatedOnDate).ToListAsync();
         var text = queryModel.TextSearch?.Trim();
         return nodes.Where(n =>

@@ -27,13 +27,13 @@ public class AdditionalManagementService : IAdditionalManagementService
     /// <summary>Reads TemplateDocumentImport.xlsx rows: title, author, publisher, year, ISBN, quantity, unit price. Nothing is saved.</summary>
     public async Task<ResponseList<DocumentDataReadFromExcelResponseModel>> ReadDocumentDataFromExcel(Guid applicationId, IFormFile? file, Guid userId)
     {
-        var rows = ExcelHelper.ReadRows(new MemoryStream(await ExcelHelper.ReadUpload(file))).Select((cells, i) =>
+        var rows = ExcelHelper.ReadRows(new MemoryStream(await ExcelHelper.ReadUpload(file))).Select(line =>
         {
-            string Cell(int c) => c < cells.Length ? cells[c].Trim() : "";
+            string Cell(int c) => c < line.Cells.Length ? line.Cells[c].Trim() : "";
             var errors = new List<string>();
             var row = new DocumentDataReadFromExcelResponseModel
             {
-                Row = i + 2,
+                Row = line.Row,
                 Title = Cell(0),
                 Author = Cell(1),
                 Publisher = Cell(2),
@@ -58,7 +58,7 @@ public class AdditionalManagementService : IAdditionalManagementService
     {
         var orders = _db.Orders.Where(o => o.ApplicationId == applicationId && (o.Type == "reservation" || o.Type == "borrow"));
         if (queryModel.DateFrom != null) orders = orders.Where(o => o.CreatedOnDate >= queryModel.DateFrom);
-        if (queryModel.DateTo != null) orders = orders.Where(o => o.CreatedOnDate <= queryModel.DateTo);
+        if (queryModel.DateTo != null) orders = orders.Where(o => o.CreatedOnDate.Date <= queryModel.DateTo);
         var lines = await (from o in orders
                            join l in _db.OrderLineItems on o.Id equals l.OrderId
                            join copy in _db.Nodes on l.NodeId equals copy.Id

@@ -150,8 +150,8 @@ public class ReaderCardService : IReaderCardService
         var readers = (await _db.ResPartners.Where(p => p.ApplicationId == applicationId && p.Type == Reader).ToListAsync())
             .ToLookup(p => p.Code, StringComparer.OrdinalIgnoreCase);
         var categories = await _db.BaseCategories.Where(c => c.ApplicationId == applicationId && c.GroupCode == CardTypeGroup).ToListAsync();
-        var checks = new List<(ResPartnerEntity? Reader, string Fault)>();
-        foreach (var cells in rows)
+        var checks = new List<(ResPartnerEntity? Reader, string Fault, int Row)>();
+        foreach (var (row, cells) in rows)
         {
             string Cell(int i) => i < cells.Length ? cells[i].Trim() : "";
             var faults = new List<string>();
@@ -166,7 +166,7 @@ public class ReaderCardService : IReaderCardService
                 reader.CardIssueDate = issue ?? reader.CardIssueDate;
                 reader.CardExpiryDate = expiry ?? reader.CardExpiryDate;
             }
-            checks.Add((reader, string.Join("; ", faults)));
+            checks.Add((reader, string.Join("; ", faults), row));
         }
         return await SaveAsync(checks);
     }
@@ -205,7 +205,7 @@ public class ReaderCardService : IReaderCardService
                         (queryModel.CardTypeId == null || p.CardTypeId == queryModel.CardTypeId))
             .Select(p => (Partner: p, Date: byExpiry ? p.CardExpiryDate : p.CreatedOnDate))
             .Where(x => (!byExpiry || x.Date != null) && (queryModel.DateFrom == null || x.Date >= queryModel.DateFrom) &&
-                        (queryModel.DateTo == null || x.Date <= queryModel.DateTo))
+                        (queryModel.DateTo == null || x.Date?.Date <= queryModel.DateTo))
             .OrderBy(x => byExpiry ? x.Date : null).ThenBy(x => x.Partner.Code)
             .Select(x => new ResPartnerViewModel
             {
@@ -233,13 +233,13 @@ public class ReaderCardService : IReaderCardService
         (q.DateFrom == null && q.DateTo == null ? "" : $" ({ExcelHelper.FormatValue(q.DateFrom)} - {ExcelHelper.FormatValue(q.DateTo)})");
 
     /// <summary>Each row of the reader import as a new reader, or the row's faults (no code or name, a code already there, a bad date or category).</summary>
-    private async Task<List<(ResPartnerEntity? Reader, string Fault)>> CheckReaderRowsAsync(Guid applicationId, byte[] upload)
+    private async Task<List<(ResPartnerEntity? Reader, string Fault, int Row)>> CheckReaderRowsAsync(Guid applicationId, byte[] upload)
     {
         var codes = (await _db.ResPartners.Where(p => p.ApplicationId == applicationId && p.Type == Reader).Select(p => p.Code).ToListAsync())
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
         var categories = await _db.BaseCategories.Where(c => c.ApplicationId == applicationId && (c.GroupCode == ReaderTypeGroup || c.GroupCode == CardTypeGroup)).ToListAsync();
-        var checks = new List<(ResPartnerEntity? Reader, string Fault)>();
-        foreach (var cells in ExcelHelper.ReadRows(new MemoryStream(upload)))
+        var checks = new List<(ResPartnerEntity? Reader, string Fault, int Row)>();
+        foreach (var (row, cells) in ExcelHelper.ReadRows(new MemoryStream(upload)))
         {
             string Cell(int i) => i < cells.Length ? cells[i].Trim() : "";
             string? Text(int i) => Cell(i) == "" ? null : Cell(i);
@@ -253,16 +253,16 @@ public class ReaderCardService : IReaderCardService
             };
             if (reader.Code == "" || reader.Name == "") faults.Insert(0, "Thiếu mã hoặc họ tên bạn đọc");
             else if (faults.Count == 0 && !codes.Add(reader.Code)) faults.Add($"Mã bạn đọc '{reader.Code}' đã có");
-            checks.Add((reader, string.Join("; ", faults)));
+            checks.Add((reader, string.Join("; ", faults), row));
         }
         return checks;
     }
 
-    private async Task<ResponseObject<ReaderImportResult>> SaveAsync(List<(ResPartnerEntity? Reader, string Fault)> checks)
+    private async Task<ResponseObject<ReaderImportResult>> SaveAsync(List<(ResPartnerEntity? Reader, string Fault, int Row)> checks)
     {
         await _db.SaveChangesAsync();
         var saved = checks.Count(c => c.Fault == "");
-        var skipped = checks.Select((c, i) => (c.Fault, Row: i + 2)).Where(c => c.Fault != "").Select(c => $"Dòng {c.Row}: {c.Fault}").ToList();
+        var skipped = checks.Where(c => c.Fault != "").Select(c => $"Dòng {c.Row}: {c.Fault}").ToList();
         return new ResponseObject<ReaderImportResult>(new ReaderImportResult(saved, skipped), $"Đã lưu {saved} dòng, bỏ qua {skipped.Count} dòng.");
     }
 
@@ -320,7 +320,7 @@ public class ReaderCardService : IReaderCardService
         }
         for (var i = 0; i <= rows.Count; i++)
         {
-            if (g == null || y > 550)
+            if (g == null || y > 550 && i < rows.Count)
             {
                 var page = document.AddPage();
                 page.Size = PdfSharpCore.PageSize.A4;

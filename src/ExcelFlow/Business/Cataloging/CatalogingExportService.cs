@@ -176,7 +176,7 @@ public class CatalogingExportService : ICatalogingExportService
         var taken = (await _db.Nodes.Where(n => n.ApplicationId == applicationId && n.Type == "individual" && n.Code != null)
             .Select(n => n.Code!).ToListAsync()).ToHashSet(StringComparer.OrdinalIgnoreCase);
         var result = new List<(string?, NodeEntity, List<NodeEntity>)>();
-        foreach (var cells in ExcelHelper.ReadRows(stream))
+        foreach (var (_, cells) in ExcelHelper.ReadRows(stream))
         {
             string Cell(int i) => i < cells.Length ? cells[i] : "";
             var document = new NodeEntity { ApplicationId = applicationId, Type = "document", Name = Cell(0), CreatedByUserId = userId };

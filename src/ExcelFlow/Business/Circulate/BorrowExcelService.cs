@@ -38,7 +38,7 @@ public class BorrowExcelService : IBorrowExcelService
     /// <summary>Per reader: loans and returns in the period, and copies still on loan at its end (now when open).</summary>
     public async Task<MemoryStream> GetFileExcelStatistic(Guid applicationId, string templateFolder, string templateName, OrderLineItemQueryModel queryModel)
     {
-        var at = queryModel.DateTo ?? DateTime.Now;
+        var at = queryModel.DateTo?.Date.AddDays(1).AddTicks(-1) ?? DateTime.Now;
         var rows = (await CirculateLoans.Load(_db, applicationId, null, queryModel.PartnerId, queryModel.TextSearch))
             .GroupBy(l => l.Order.PartnerId)
             .Select(g => (Reader: g.First().Reader,
@@ -63,6 +63,6 @@ public class BorrowExcelService : IBorrowExcelService
         using var template = await ExcelHelper.GetFileTemplate(
             string.IsNullOrEmpty(templateFolder) ? ExcelFlowConstants.FolderPath : templateFolder,
             string.IsNullOrEmpty(templateName) ? defaultTemplate : templateName);
-        return ExcelHelper.ReadRows(template, 0)[0];
+        return ExcelHelper.ReadRows(template, 0)[0].Cells;
     }
 }

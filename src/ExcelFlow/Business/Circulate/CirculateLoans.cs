@@ -59,7 +59,7 @@ public static class CirculateLoans
         values.Any(v => v != null && v.Contains(textSearch.Trim(), StringComparison.OrdinalIgnoreCase));
 
     public static bool InPeriod(DateTime? date, DateTime? dateFrom, DateTime? dateTo) =>
-        date != null && (dateFrom == null || date >= dateFrom) && (dateTo == null || date <= dateTo);
+        date != null && (dateFrom == null || date >= dateFrom) && (dateTo == null || date?.Date <= dateTo);
 
     private static Task<Dictionary<Guid, NodeEntity>> Nodes(PlatformDbContext db, Guid applicationId, IEnumerable<Guid> ids)
     {

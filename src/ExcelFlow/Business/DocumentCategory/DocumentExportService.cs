@@ -35,7 +35,7 @@ public class DocumentExportService(PlatformDbContext db, ILibraryStatisticServic
     {
         var query = db.StockMoves.Where(m => m.ApplicationId == applicationId && m.VoucherType == "stock-export");
         if (queryModel.DateFrom != null) query = query.Where(m => m.Date >= queryModel.DateFrom);
-        if (queryModel.DateTo != null) query = query.Where(m => m.Date <= queryModel.DateTo);
+        if (queryModel.DateTo != null) query = query.Where(m => m.Date.Date <= queryModel.DateTo);
         if (queryModel.WarehouseId != null) query = query.Where(m => m.WarehouseId == queryModel.WarehouseId);
         var lines = await query.Join(db.StockMoveLines, m => m.Id, l => l.StockMoveId, (m, l) => l).ToListAsync();
         var documents = await db.Nodes.Where(n => n.ApplicationId == applicationId && n.Type == "document").ToDictionaryAsync(n => n.Id);

@@ -103,19 +103,19 @@ public static class ExcelHelper
         return new MemoryStream(stream.ToArray());
     }
 
-    /// <summary>The rows of an uploaded sheet below its header row, each cell as text (dates as yyyy-MM-dd).</summary>
-    public static List<string[]> ReadRows(Stream stream, int headerRows = 1)
+    /// <summary>The non-blank rows of an uploaded sheet below its header row, by sheet row number, each cell as text (dates as yyyy-MM-dd).</summary>
+    public static List<(int Row, string[] Cells)> ReadRows(Stream stream, int headerRows = 1)
     {
         using var workbook = new XSSFWorkbook(stream);
         var sheet = workbook.GetSheetAt(0);
-        var result = new List<string[]>();
+        var result = new List<(int, string[])>();
         for (var r = headerRows; r <= sheet.LastRowNum; r++)
         {
             var row = sheet.GetRow(r);
             if (row == null || row.LastCellNum <= 0) continue;
             var cells = Enumerable.Range(0, row.LastCellNum).Select(c => CellText(row.GetCell(c))).ToArray();
             if (cells.All(string.IsNullOrWhiteSpace)) continue;
-            result.Add(cells);
+            result.Add((r + 1, cells));
         }
         return result;
     }

@@ -28,7 +28,7 @@ public class ExportStockService : IExportStockService, DocumentCategory.IExportW
     {
         var query = _db.StockMoves.Where(m => m.ApplicationId == applicationId && m.VoucherType == queryModel.VoucherType);
         if (queryModel.DateFrom != null) query = query.Where(m => m.Date >= queryModel.DateFrom);
-        if (queryModel.DateTo != null) query = query.Where(m => m.Date <= queryModel.DateTo);
+        if (queryModel.DateTo != null) query = query.Where(m => m.Date.Date <= queryModel.DateTo);
         if (queryModel.WarehouseId != null) query = query.Where(m => m.WarehouseId == queryModel.WarehouseId);
         if (queryModel.PartnerId != null) query = query.Where(m => m.PartnerId == queryModel.PartnerId);
         var text = queryModel.TextSearch?.Trim();

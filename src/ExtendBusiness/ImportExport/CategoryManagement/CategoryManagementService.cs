@@ -50,12 +50,12 @@ public class CategoryManagementService(PlatformDbContext db, IBaseCategoryServic
         var result = new CategoryImportResultModel();
         for (var i = 0; i < rows.Count; i++)
         {
-            string Cell(int c) => rows[i].ElementAtOrDefault(c) ?? "";
+            string Cell(int c) => rows[i].Cells.ElementAtOrDefault(c) ?? "";
             var code = Cell(0);
             var error = code == "" ? "Thiếu mã danh mục" : !codes.Add(code) ? "Mã danh mục đã có" : null;
             if (error != null)
             {
-                result.SkippedRows.Add(new FileNetRecordSkippedRowModel { Row = i + 2, Code = code, Error = error });
+                result.SkippedRows.Add(new FileNetRecordSkippedRowModel { Row = rows[i].Row, Code = code, Error = error });
                 continue;
             }
             db.BaseCategories.Add(new BaseCategoryEntity

@@ -42,7 +42,7 @@ public class ImportFileNetRecordService : IImportFileNetRecordService
         var nodes = new List<NodeEntity>();
         for (var i = 0; i < rows.Count; i++)
         {
-            string Cell(int c) => c < rows[i].Length ? rows[i][c].Trim() : "";
+            string Cell(int c) => c < rows[i].Cells.Length ? rows[i].Cells[c].Trim() : "";
             var code = Cell(0);
             var archiveType = archiveTypes.FirstOrDefault(t => string.Equals(t.Code, Cell(2), StringComparison.OrdinalIgnoreCase));
             var error = code == "" || Cell(1) == "" ? "Thiếu mã hồ sơ hoặc tiêu đề"
@@ -51,7 +51,7 @@ public class ImportFileNetRecordService : IImportFileNetRecordService
                 : null;
             if (error != null)
             {
-                result.SkippedRows.Add(new FileNetRecordSkippedRowModel { Row = i + 2, Code = code, Error = error });
+                result.SkippedRows.Add(new FileNetRecordSkippedRowModel { Row = rows[i].Row, Code = code, Error = error });
                 continue;
             }
             codes.Add(code);
