@@ -12,13 +12,12 @@ public class ExcelFollowController : ApiControllerBase
         httpRequestHelper, logger)
     {
     }
-    protected string AddHeaderAndBuildContentType()
+    protected string AddHeaderAndBuildContentType(string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet")
     {
         // Browsers hide Content-Disposition from cross-origin scripts unless it is exposed, and
         // clients need it to read the download's file name.
         Response.Headers.Add("Access-Control-Expose-Headers", "Content-Disposition");
-        // Every download endpoint uses this type, including the PDF and Word ones.
-        string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+        // The spreadsheet type unless the endpoint names its own.
         return contentType;
     }
 }

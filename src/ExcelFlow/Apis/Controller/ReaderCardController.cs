@@ -22,6 +22,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
         /// Handles every reader card, reader and supplier file operation.
         /// </summary>
         private readonly IReaderCardService _cardManagerService;
+        private static readonly SemaphoreSlim ZipJobGate = new(1, 1);
 
         public ReaderCardController(IHttpRequestHelper httpRequestHelper, ILogger<ApiControllerBase> logger,
             IReaderCardService cardManagerService) : base(httpRequestHelper, logger)
@@ -58,8 +59,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
         {
             var result = await ExecuteFunction(async (RequestUser actor, Guid? applicationId) =>
             {
-                // The PDF is served with the spreadsheet content type from the base class. Only
-                // the file name carries the .pdf extension.
                 var excelData =  await _cardManagerService.GetFilePdf(applicationId ?? actor.ApplicationId, queryModel);
                 var stream = excelData;
                 stream.Close();
@@ -67,7 +66,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
                                ".pdf";
                 return File(
                     stream.ToArray(),
-                    AddHeaderAndBuildContentType(), fileName);
+                    AddHeaderAndBuildContentType("application/pdf"), fileName);
             });
             return result;
         }
@@ -145,26 +144,33 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
         {
             var result = await ExecuteFunction(async (RequestUser actor, Guid? applicationId) =>
             {
-                // Only one photo extraction job may be queued or running at a time. The check uses
-                // the method name, so renaming that service method also changes which job is
-                // matched.
-                if (HangfireHelper.IsJobRunning(nameof(_cardManagerService.ExtractImagesAndUpdateRespartner)))
+                // Only one photo extraction job may be queued or running at a time. The gate holds
+                // the check until the job is enqueued, so two uploads cannot both pass it.
+                await ZipJobGate.WaitAsync();
+                try
                 {
-                    return JobResponse.CreateInQueueResponse("Exporting process is already in queue.");
-                }
+                    if (HangfireHelper.IsJobRunning(nameof(_cardManagerService.ExtractImagesAndUpdateRespartner)))
+                    {
+                        return JobResponse.CreateInQueueResponse("Exporting process is already in queue.");
+                    }
 
-                // The archive is written to a path first because Hangfire stores the job's
-                // arguments and runs it later in the background. The uploaded stream will be gone
-                // by then, so the worker must be able to reach this path.
-                var zipFilePath = await ExcelHelper.CreateFileZip(model.File);
-                // The application id is resolved now, so the job keeps the caller's application
-                // even though it runs outside the request.
-                string jobId =
-                    Hangfire.BackgroundJob.Enqueue(() => _cardManagerService.ExtractImagesAndUpdateRespartner(
-                        applicationId ?? actor.ApplicationId, zipFilePath, actor));
-                // The caller receives only the job id. Success or failure of the extraction is not
-                // part of this response.
-                return JobResponse.CreateQueuedResponse(string.Empty, jobId);
+                    // The archive is written to a path first because Hangfire stores the job's
+                    // arguments and runs it later in the background. The uploaded stream will be gone
+                    // by then, so the worker must be able to reach this path.
+                    var zipFilePath = await ExcelHelper.CreateFileZip(model.File);
+                    // The application id is resolved now, so the job keeps the caller's application
+                    // even though it runs outside the request.
+                    string jobId =
+                        Hangfire.BackgroundJob.Enqueue(() => _cardManagerService.ExtractImagesAndUpdateRespartner(
+                            applicationId ?? actor.ApplicationId, zipFilePath, actor));
+                    // The caller receives only the job id. Success or failure of the extraction is not
+                    // part of this response.
+                    return JobResponse.CreateQueuedResponse(string.Empty, jobId);
+                }
+                finally
+                {
+                    ZipJobGate.Release();
+                }
             });
             return result;
         }
@@ -183,7 +189,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
                 var fileName = "The_ban_doc.pdf" ;
                 return File(
                     stream.ToArray(),
-                    AddHeaderAndBuildContentType(), fileName);
+                    AddHeaderAndBuildContentType("application/pdf"), fileName);
             });
             return result;
         }
@@ -203,7 +209,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
                                ".pdf" ;
                 return File(
                     stream.ToArray(),
-                    AddHeaderAndBuildContentType(), fileName);
+                    AddHeaderAndBuildContentType("application/pdf"), fileName);
             });
             return result;
         }

@@ -178,7 +178,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
             var result = await ExecuteFunction(async (actor, applicationId) =>
             {
                 MemoryStream stream = await _readerInformationServedService.GetFileExcel(applicationId ?? actor.ApplicationId, model);
-                var resultFileName = "Bao_cao_tai_lieu_su_dung_" + ExcelHelper.CreateSuffixFileName() + ".xlsx";
+                var resultFileName = "Bao_cao_tinh_hinh_phuc_vu_" + ExcelHelper.CreateSuffixFileName() + ".xlsx";
 
                 stream.Close();
                 return File(stream.ToArray(), AddHeaderAndBuildContentType(), resultFileName);
