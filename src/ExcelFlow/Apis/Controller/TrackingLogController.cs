@@ -25,7 +25,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
         /// This single service builds all three tracking registers, through a separate method for
         /// each.
         /// </summary>
-        private readonly ITrackingLogService _trackingLogReaderTypeService;
+        private readonly ITrackingLogService _trackingLogService;
 
         /// <summary>
         /// The constructor only forwards the request helper and logger to the base and stores the
@@ -34,11 +34,11 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
         public TrackingLogController(
             IHttpRequestHelper httpRequestHelper,
             ILogger<ApiControllerBase> logger,
-            ITrackingLogService trackingLogReaderTypeService) : base(
+            ITrackingLogService trackingLogService) : base(
                 httpRequestHelper,
                 logger)
         {
-            _trackingLogReaderTypeService = trackingLogReaderTypeService;
+            _trackingLogService = trackingLogService;
         }
 
         #region export-file
@@ -55,7 +55,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
             {
                 // An explicit application id wins over the actor's. The null-coalescing fallback
                 // only applies when none was given.
-                MemoryStream stream = await _trackingLogReaderTypeService.GetFileExcelByReaderTypes(applicationId ?? actor.ApplicationId, model);
+                MemoryStream stream = await _trackingLogService.GetFileExcelByReaderTypes(applicationId ?? actor.ApplicationId, model);
                 var resultFileName = "So_theo_doi_kieu_ban_doc_" + ExcelHelper.CreateSuffixFileName() + ".xlsx";
 
                 // Closing before ToArray is allowed for MemoryStream, because its buffer stays
@@ -76,7 +76,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
             {
                 // The same service handles this, through its individual-copy method rather than
                 // the reader-type one.
-                MemoryStream stream = await _trackingLogReaderTypeService.GetFileExcelByIndividual(applicationId ?? actor.ApplicationId, model);
+                MemoryStream stream = await _trackingLogService.GetFileExcelByIndividual(applicationId ?? actor.ApplicationId, model);
                 var resultFileName = "So_theo_doi_ca_biet_" + ExcelHelper.CreateSuffixFileName() + ".xlsx";
 
                 stream.Close();
@@ -96,7 +96,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Apis.Controller
             {
                 // Uses the magazine method. The model type must match what that method expects, or
                 // binding fails before the service is called.
-                MemoryStream stream = await _trackingLogReaderTypeService.GetFileExcelByMagazine(applicationId ?? actor.ApplicationId, model);
+                MemoryStream stream = await _trackingLogService.GetFileExcelByMagazine(applicationId ?? actor.ApplicationId, model);
                 var resultFileName = "So_theo_doi_bao_tap_chi" + ExcelHelper.CreateSuffixFileName() + ".xlsx";
 
                 stream.Close();
